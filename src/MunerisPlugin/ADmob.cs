@@ -1,0 +1,122 @@
+using Muneris;
+using System;
+using UnityEngine;
+
+namespace MunerisPlugin
+{
+	public class Admob : BannerAdsPlugin, Plugin, SynchronizePlugin
+	{
+		private static string AdMobClassPath = "com/tordavex/muneris/unity/AdmobInterface";
+
+		private static int STATUS_LOADING = 1;
+
+		private static int STATUS_DONE = 2;
+
+		private static int STATUS_ERROR = 3;
+
+		private BannerAdsDelegate pending;
+
+		private string appId;
+
+		private int DisplayAdMob(int alignment, string appId)
+		{
+			if (Application.platform == RuntimePlatform.IPhonePlayer)
+			{
+				return 0;
+			}
+			if (Application.platform == RuntimePlatform.Android)
+			{
+				IntPtr intPtr = AndroidJNI.FindClass(Admob.AdMobClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "loadAd", "(ILjava/lang/String;)V");
+				jvalue[] array = new jvalue[2];
+				array[0].i = alignment;
+				array[1].l = new AndroidJavaObject("java.lang.String", new object[]
+				{
+					appId
+				}).GetRawObject();
+				AndroidJNI.CallStaticVoidMethod(intPtr, methodId, array);
+				return 1;
+			}
+			return 0;
+		}
+
+		private int GetAdMobStatus()
+		{
+			if (Application.platform == RuntimePlatform.IPhonePlayer)
+			{
+				return 0;
+			}
+			if (Application.platform == RuntimePlatform.Android)
+			{
+				IntPtr intPtr = AndroidJNI.FindClass(Admob.AdMobClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "getStatus", "()I");
+				return AndroidJNI.CallStaticIntMethod(intPtr, methodId, new jvalue[0]);
+			}
+			return 0;
+		}
+
+		private void CloseAdMob()
+		{
+			if (Application.platform == RuntimePlatform.IPhonePlayer)
+			{
+				return;
+			}
+			if (Application.platform == RuntimePlatform.Android)
+			{
+				IntPtr intPtr = AndroidJNI.FindClass(Admob.AdMobClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "closeAds", "()V");
+				AndroidJNI.CallStaticVoidMethod(intPtr, methodId, new jvalue[0]);
+			}
+		}
+
+		public void Initialize(VariableProvider data)
+		{
+			this.appId = data.Get("appId").ToString();
+		}
+
+		public void Reconfigure(VariableProvider data)
+		{
+			this.appId = data.Get("appId").ToString();
+		}
+
+		public void LoadAds(BannerAdOptions options, BannerAdsDelegate del)
+		{
+			if (this.pending != null)
+			{
+				del.FailedAds();
+				return;
+			}
+			if (this.DisplayAdMob((int)options.orientation, this.appId) == 0)
+			{
+				del.FailedAds();
+				return;
+			}
+			this.pending = del;
+		}
+
+		public void CloseAds()
+		{
+			this.CloseAdMob();
+		}
+
+		public void Synchronize(float delta)
+		{
+			if (this.pending != null)
+			{
+				int adMobStatus = this.GetAdMobStatus();
+				if (adMobStatus == Admob.STATUS_ERROR)
+				{
+					Manager.Log("AdMob ad loading failed");
+					this.pending.FailedAds();
+					this.pending = null;
+				}
+				else if (adMobStatus == Admob.STATUS_DONE)
+				{
+					Manager.Log("Finished loading AdMob ad");
+					this.pending.ReceivedAds();
+					this.pending = null;
+				}
+			}
+		}
+	}
+}

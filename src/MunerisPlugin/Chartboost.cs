@@ -1,0 +1,177 @@
+using Muneris;
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace MunerisPlugin
+{
+	public class Chartboost : Plugin, SynchronizePlugin, TakeoverPlugin
+	{
+		private static int STATUS_LOADING = 1;
+
+		private static int STATUS_DONE = 2;
+
+		private static int STATUS_ERROR = 3;
+
+		private static int STATUS_CLOSED = 4;
+
+		private static string ChartboostClassPath = "com/tordavex/muneris/unity/ChartboostInterface";
+
+		private string appId;
+
+		private string appSecret;
+
+		private TakeoverDelegate pending;
+
+		private bool loading;
+
+		private void InitChartBoost(string appId, string appSecret)
+		{
+			if (Application.platform == RuntimePlatform.IPhonePlayer)
+			{
+				return;
+			}
+			if (Application.platform == RuntimePlatform.Android)
+			{
+				IntPtr intPtr = AndroidJNI.FindClass(Chartboost.ChartboostClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "initialize", "(Ljava/lang/String;Ljava/lang/String;)V");
+				AndroidJavaObject androidJavaObject = new AndroidJavaObject("java.lang.String", new object[]
+				{
+					appId
+				});
+				AndroidJavaObject androidJavaObject2 = new AndroidJavaObject("java.lang.String", new object[]
+				{
+					appSecret
+				});
+				jvalue[] array = new jvalue[2];
+				array[0].l = androidJavaObject.GetRawObject();
+				array[1].l = androidJavaObject2.GetRawObject();
+				AndroidJNI.CallStaticVoidMethod(intPtr, methodId, array);
+			}
+		}
+
+		private void LoadChartBoostMoreApps()
+		{
+			if (Application.platform == RuntimePlatform.IPhonePlayer)
+			{
+				return;
+			}
+			if (Application.platform == RuntimePlatform.Android)
+			{
+				IntPtr intPtr = AndroidJNI.FindClass(Chartboost.ChartboostClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "loadMoreApps", "()V");
+				AndroidJNI.CallStaticVoidMethod(intPtr, methodId, new jvalue[0]);
+			}
+		}
+
+		private void LoadChartBoostInterstitial()
+		{
+			if (Application.platform == RuntimePlatform.IPhonePlayer)
+			{
+				return;
+			}
+			if (Application.platform == RuntimePlatform.Android)
+			{
+				IntPtr intPtr = AndroidJNI.FindClass(Chartboost.ChartboostClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "loadInterstitial", "()V");
+				AndroidJNI.CallStaticVoidMethod(intPtr, methodId, new jvalue[0]);
+			}
+		}
+
+		private int GetChartBoostStatus()
+		{
+			if (Application.platform == RuntimePlatform.IPhonePlayer)
+			{
+				return 0;
+			}
+			if (Application.platform == RuntimePlatform.Android)
+			{
+				IntPtr intPtr = AndroidJNI.FindClass(Chartboost.ChartboostClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "getStatus", "()I");
+				return AndroidJNI.CallStaticIntMethod(intPtr, methodId, new jvalue[0]);
+			}
+			return 0;
+		}
+
+		private void ShowChartBoost()
+		{
+			if (Application.platform == RuntimePlatform.IPhonePlayer)
+			{
+				return;
+			}
+			if (Application.platform == RuntimePlatform.Android)
+			{
+				IntPtr intPtr = AndroidJNI.FindClass(Chartboost.ChartboostClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "showTakeover", "()V");
+				AndroidJNI.CallStaticVoidMethod(intPtr, methodId, new jvalue[0]);
+			}
+		}
+
+		public void Initialize(VariableProvider data)
+		{
+			this.appId = data.Get("appId").ToString();
+			this.appSecret = data.Get("appSecret").ToString();
+			this.InitChartBoost(this.appId, this.appSecret);
+		}
+
+		public void Reconfigure(VariableProvider data)
+		{
+		}
+
+		public void LoadTakeover(string zone, TakeoverDelegate callback)
+		{
+			if (this.pending != null)
+			{
+				callback.TakeoverLoadFailed();
+				return;
+			}
+			if (zone == "moreApps")
+			{
+				this.LoadChartBoostMoreApps();
+			}
+			else
+			{
+				this.LoadChartBoostInterstitial();
+			}
+			this.pending = callback;
+			this.loading = true;
+		}
+
+		public void Synchronize(float delta)
+		{
+			if (this.pending != null)
+			{
+				int chartBoostStatus = this.GetChartBoostStatus();
+				if (this.loading && chartBoostStatus == Chartboost.STATUS_DONE)
+				{
+					Manager.Log("ChartBoost takeover done loading");
+					this.loading = false;
+					Dictionary<string, object> dictionary = new Dictionary<string, object>();
+					dictionary["plugin"] = this;
+					if (this.pending.TakeoverLoadCompleted(dictionary))
+					{
+						this.ShowChartBoost();
+					}
+					else
+					{
+						this.pending = null;
+					}
+				}
+				else if (chartBoostStatus == Chartboost.STATUS_ERROR)
+				{
+					Manager.Log("ChartBoost takeover error");
+					this.pending.TakeoverLoadFailed();
+					this.pending = null;
+				}
+				else if (chartBoostStatus == Chartboost.STATUS_CLOSED)
+				{
+					Manager.Log("ChartBoost takeover closed");
+					Dictionary<string, object> dictionary2 = new Dictionary<string, object>();
+					dictionary2["plugin"] = this;
+					this.pending.TakeoverFinished(dictionary2);
+					this.pending = null;
+				}
+			}
+		}
+	}
+}
