@@ -177,6 +177,7 @@ namespace Muneris
 			plugins.Add(new MunerisPlugin.Androidmarket());
 			plugins.Add(new MunerisPlugin.Testmarket());
 			plugins.Add(new MunerisPlugin.Wasabi());
+			plugins.Add(new MunerisPlugin.Content());
 			// Removal is deferred because a List cannot be changed while foreach is enumerating
 			// it.
 			List<Plugin> removeList = new List<Plugin> ();
