@@ -292,7 +292,9 @@ namespace Muneris
 				requestJson ["params"] = parameters;
 			}
 			
-			string data = JsonMapper.ToJson (requestJson);
+			JsonWriter writer = new JsonWriter ();
+			JsonMapper.ToJson (requestJson, writer);
+			string data = writer.ToString ();
 			Log ("POST data is: " + data);
 			// Encoding as ASCII turns any non-ASCII character in the JSON into '?'.
 			byte[] dataBytes = ASCIIEncoding.ASCII.GetBytes (data);
