@@ -680,10 +680,10 @@ namespace Muneris
 		}
 
 		/// <summary>
-		/// Picks a provider at random in proportion to its integer weight. A weight's share of the
-		/// list equals its value truncated, because value / total * total gives back the value, so
-		/// weights {a:3, b:1} give a 3-in-4 chance of a. Weights below 1 contribute no entries.
-		/// Excluded keys and an all-excluded zone end in an exception.
+		/// Picks a provider at random in proportion to its weight. Each weight's share of the list
+		/// follows its relative rate, counted in hundredths, so weights {a:3, b:1} give a 3-in-4
+		/// chance of a and {a:0.7, b:0.3} a 7-in-10 chance. Excluded keys and an all-excluded zone
+		/// end in an exception.
 		/// </summary>
 		public static string PerformMediation (MediationType type, string zone, List<string> exclusions)
 		{
@@ -726,7 +726,7 @@ namespace Muneris
 				}
 				float value = ((JsonData)entry.Value).ToFloat ();
 				float relativeRate = value / totalValue;
-				int numEntries = (int)(relativeRate * totalValue);
+				int numEntries = (int)Math.Round (relativeRate * totalValue * 100);
 				for (int i = 0; i < numEntries; ++i) {
 					group.Add ((string)entry.Key);
 				}

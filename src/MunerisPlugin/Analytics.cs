@@ -57,9 +57,9 @@ namespace MunerisPlugin
 		{
 			int maxEntries = 64;
 			
-			// The config value must be a numeric string; int.Parse throws on anything else.
-			string entries = (string)config.Get("maxEntries");
-			if (entries != null) maxEntries = int.Parse(entries);
+			// The config value is a JSON number or a numeric string; int.Parse throws on anything else.
+			object entries = config.Get("maxEntries");
+			if (entries != null) maxEntries = int.Parse(entries.ToString());
 			
 			// The logger is built only once, so a Reconfigure changes the limit but keeps buffered
 			// entries and the session id.

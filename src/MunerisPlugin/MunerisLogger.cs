@@ -50,8 +50,8 @@ namespace MunerisPlugin
 			if (entries.Count == 0)
 				return;
 			
-			// Named only by the second, so two spools in the same second go to the same path.
-			string file = "/log_" + GetTimeSince1970 () + "_" +".muneris-events";
+			// The second alone would give two spools in the same second one path, so a unique id follows it.
+			string file = "/log_" + GetTimeSince1970 () + "_" + Guid.NewGuid ().ToString ("N") + ".muneris-events";
 			Manager.Log ("Spooling " + entries.Count + " event log entries to file " + file);
 			try
 			{

@@ -142,18 +142,17 @@ namespace MunerisPlugin
 				return;
 			}
 
-			// A single offer skips the wall and opens its zone straight away. takeoverDelegate is
-			// not set yet, so the zone is loaded with whatever delegate is stored.
+			// A single offer skips the wall and opens its zone straight away.
 			if (offerItems.Count == 1)
 			{
+				takeoverDelegate = del;
 				ShowOffers(zones[0]);
 				return;
 			}
 
-            // Title, description and error text are all read from the "title" key.
             string strTitle = title.HasKey("title") ? title["title"].ToString() : string.Empty;
-            string strDesc = title.HasKey("title") ? title["title"].ToString() : string.Empty;
-            string strErr = title.HasKey("title") ? title["title"].ToString() : string.Empty;
+            string strDesc = title.HasKey("description") ? title["description"].ToString() : string.Empty;
+            string strErr = title.HasKey("error") ? title["error"].ToString() : string.Empty;
 			
 			ShowOfferWall(strTitle, strDesc, strErr, titles, zones, images, offerItems.Count);
 
