@@ -51,27 +51,36 @@ public class GameServer
 			} catch (Exception) {
 				return;
 			}
-			JsonData request = JsonMapper.ToObject (new StreamReader (context.Request.InputStream).ReadToEnd ());
-			string path = context.Request.Url.AbsolutePath;
-			JsonData received = new JsonData ();
-			received ["path"] = path;
-			received ["authorization"] = context.Request.Headers ["Authorization"];
-			received ["body"] = request;
-			requests.Add (received);
-			Console.WriteLine ("Server: " + path + " " + request ["method"]);
-			JsonData answer = path.EndsWith ("/commands/") ? Answer ((string)request ["method"], request.ContainsKey ("params") ? request ["params"] : null) : null;
-			if (answer == null) {
-				context.Response.StatusCode = 404;
-			} else {
-				JsonData reply = new JsonData ();
-				reply ["header"] = request ["header"];
-				reply ["params"] = answer;
-				byte[] bytes = Encoding.UTF8.GetBytes (reply.ToJson ());
-				context.Response.ContentType = "application/json";
-				context.Response.OutputStream.Write (bytes, 0, bytes.Length);
+			try {
+				Handle (context);
+			} catch (Exception e) {
+				Console.WriteLine ("Server: " + e.Message);
 			}
-			context.Response.Close ();
 		}
+	}
+
+	private void Handle (HttpListenerContext context)
+	{
+		JsonData request = JsonMapper.ToObject (new StreamReader (context.Request.InputStream).ReadToEnd ());
+		string path = context.Request.Url.AbsolutePath;
+		JsonData received = new JsonData ();
+		received ["path"] = path;
+		received ["authorization"] = context.Request.Headers ["Authorization"];
+		received ["body"] = request;
+		requests.Add (received);
+		Console.WriteLine ("Server: " + path + " " + request ["method"]);
+		JsonData answer = path.EndsWith ("/commands/") ? Answer ((string)request ["method"], request.ContainsKey ("params") ? request ["params"] : null) : null;
+		if (answer == null) {
+			context.Response.StatusCode = 404;
+		} else {
+			JsonData reply = new JsonData ();
+			reply ["header"] = request ["header"];
+			reply ["params"] = answer;
+			byte[] bytes = Encoding.UTF8.GetBytes (reply.ToJson ());
+			context.Response.ContentType = "application/json";
+			context.Response.OutputStream.Write (bytes, 0, bytes.Length);
+		}
+		context.Response.Close ();
 	}
 
 	private static JsonData NewJson (JsonType type)
