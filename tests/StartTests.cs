@@ -20,6 +20,15 @@ public class StartTests : Game
 	}
 
 	[Fact]
+	public void ExampleStartsPausesAndResumesAgainstTheServer ()
+	{
+		Program.Main ();
+		Assert.Equal (2, server.requests.Count (r => (string)r ["body"] ["method"] == "getEnvars"));
+		Assert.Equal ("level_started", (string)server.events.Single () ["ev"]);
+		Assert.Contains ("FlurryInterface.endSession()", AndroidJNI.calls);
+	}
+
+	[Fact]
 	public void SavedEnvarsReplaceTheAssetAndUnconfiguredPluginsAreRemoved ()
 	{
 		Start ("'version': {'latest': '3.0', 'url': 'u'}");
