@@ -20,12 +20,12 @@ public class StartTests : Game
 	}
 
 	[Fact]
-	public void ExampleStartsPausesAndResumesAgainstTheServer ()
+	public void ExampleStartsThenPauseEndsTheSessionAndResumeBeginsANewOne ()
 	{
 		Program.Main ();
 		Assert.Equal (2, server.requests.Count (r => (string)r ["body"] ["method"] == "getEnvars"));
 		Assert.Equal ("level_started", (string)server.events.Single () ["ev"]);
-		Assert.Contains ("FlurryInterface.endSession()", AndroidJNI.calls);
+		Assert.Equal (new[] { "beginSession", "endSession", "beginSession" }, AndroidJNI.calls.Where (c => c.EndsWith ("Session()")).Select (c => c.Split ('.', '(') [1]));
 	}
 
 	[Fact]
@@ -64,17 +64,6 @@ public class StartTests : Game
 		Manager.DownloadContent ("level-2", recorder);
 		FramesUntil (() => recorder.heard.Count == 2);
 		Assert.True (Time.fixedTime - first >= 0.29f);
-	}
-
-	[Fact]
-	public void PauseEndsTheSessionAndResumeBeginsANewOne ()
-	{
-		Start ();
-		behaviour.SendMessage ("OnApplicationPause", true);
-		Assert.Equal ("FlurryInterface.endSession()", AndroidJNI.calls.Last ());
-		behaviour.SendMessage ("OnApplicationPause", false);
-		Assert.Equal (2, AndroidJNI.calls.Count (c => c == "FlurryInterface.beginSession()"));
-		FramesUntil (() => server.requests.Count (r => (string)r ["body"] ["method"] == "getEnvars") == 2);
 	}
 
 	[Fact]
