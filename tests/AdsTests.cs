@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using com.tordavex.muneris.unity;
 using Muneris;
