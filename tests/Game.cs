@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -105,7 +106,7 @@ public class Game : IDisposable
 }
 
 /// <summary>What the game's delegates hear, one line an answer.</summary>
-public class Recorder : TakeoverDelegate, BannerAdsDelegate, PurchaseDelegate, VersionDelegate, ContentDelegate, AlertDelegate
+public class Recorder : TakeoverDelegate, BannerAdsDelegate, PurchaseDelegate, VersionDelegate, ContentDelegate, AlertDelegate, MessageDelegate
 {
 	public List<string> heard = new List<string> ();
 
@@ -121,4 +122,5 @@ public class Recorder : TakeoverDelegate, BannerAdsDelegate, PurchaseDelegate, V
 	public void ContentDownloaded (string contentID, JsonData content) { heard.Add ("ContentDownloaded " + contentID + " " + content.ToJson ()); }
 	public void ContentDownloadFailed (string contentID) { heard.Add ("ContentDownloadFailed " + contentID); }
 	public void AlertClosed (string option) { heard.Add ("AlertClosed " + option); }
+	public void ReceivedMessages (ReadOnlyCollection<Message> messages) { heard.Add ("ReceivedMessages " + messages.Count); }
 }

@@ -29,6 +29,16 @@ public class MessageTests : Game
 	}
 
 	[Fact]
+	public void InboxAnswersWithAnEmptyInboxOnceItsRetriesRunOut ()
+	{
+		Start ("'inbox': {}");
+		server.Stop ();
+		Manager.GetMessages (recorder);
+		FramesUntil (() => recorder.heard.Count == 1);
+		Assert.Equal ("ReceivedMessages 0", recorder.heard [0]);
+	}
+
+	[Fact]
 	public void InboxAsksForCreditsAloneWhenTheOptionsSaySo ()
 	{
 		Start ("'inbox': {}");

@@ -40,11 +40,15 @@ namespace MunerisPlugin
 		public void RequestError(WWW req)
 		{
 			Manager.Log("Error downloading muneris inbox: " + req.error);
-			// After the retries run out, nothing is reported to the request, so it stays pending.
+			// After the retries run out, the request completes with the messages it holds.
 			if (retries > 0)
 			{
 				Manager.Request("readMessages", data, this);
 				retries--;
+			}
+			else
+			{
+				request.Completed(plugin);
 			}
 		}
 	}
