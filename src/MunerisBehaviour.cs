@@ -13,8 +13,9 @@ public class MunerisBehaviour : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
         InitializeInfo info = new InitializeInfo();
-        info.bundleId = androidPackageName;
-        info.appKey = androidAppKey;
+        bool ios = Application.platform == RuntimePlatform.IPhonePlayer;
+        info.bundleId = ios ? iosBundleId : androidPackageName;
+        info.appKey = ios ? iosAppKey : androidAppKey;
         info.appVersion = appVersion;
         info.debug = debug;
         // Any non-zero value stored under adsPrefName disables ads; a missing key reads as 0, so

@@ -29,6 +29,16 @@ public class StartTests : Game
 	}
 
 	[Fact]
+	public void OnIOSTheIOSBundleIdAndKeyAreUsed ()
+	{
+		Application.platform = RuntimePlatform.IPhonePlayer;
+		behaviour = new MunerisBehaviour { androidPackageName = "com.example.android", iosBundleId = "com.example.game", iosAppKey = "ios-key" };
+		behaviour.SendMessage ("Start");
+		FramesUntil (() => server.requests.Count > 0);
+		Assert.Equal ("Basic " + Convert.ToBase64String (Encoding.ASCII.GetBytes ("com.example.game:ios-key")), (string)server.requests [0] ["authorization"]);
+	}
+
+	[Fact]
 	public void SavedEnvarsReplaceTheAssetAndUnconfiguredPluginsAreRemoved ()
 	{
 		Start ("'version': {'latest': '3.0', 'url': 'u'}");
