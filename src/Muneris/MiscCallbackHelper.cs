@@ -43,14 +43,14 @@ namespace Muneris
 		public static event MessagesBridgeToJs onMessageReceived;
 		
 		/// <summary>
-		/// Each message goes to the static event. With no subscriber, raising the event throws, and
-		/// MessageRequestImpl logs that error.
+		/// Each message goes to the static event; with no subscriber the messages are dropped.
 		/// </summary>
 		public void ReceivedMessages(ReadOnlyCollection<Message>  messages){
 			Manager.Log ("Got messages...");
 			foreach (Message message in messages)
 			{
-				onMessageReceived(message);
+				if(onMessageReceived != null)
+					onMessageReceived(message);
 			}
 		}
 	}
