@@ -140,10 +140,11 @@ namespace Muneris
 
 			Log ("Loading config file resource: " + resourceFile);
 			TextAsset textAsset = (TextAsset)Resources.Load (resourceFile, typeof(TextAsset));	
-			// Returning here leaves dataProvider null and the plugin list empty, so later calls
-			// that read settings will fail.
+			// Returning here leaves the settings and the plugin list empty, so later calls that
+			// read settings find nothing.
 			if (textAsset == null) {
 				LogError ("MUNERIS: Unable to load envars json config file: " + resourceFile);
+				dataProvider = new JsonProvider ();
 				return;
 			}
 
@@ -355,9 +356,11 @@ namespace Muneris
 						JsonData obj = null;
 						try {
 							obj = JsonMapper.ToObject (w.request.text.Trim ());
-							// Every successful response overwrites the stored header, which later
-							// requests then send.
-							storedHeader = obj ["header"];
+							// A successful response that carries a header replaces the stored one,
+							// which later requests then send.
+							if (obj.HasKey ("header")) {
+								storedHeader = obj ["header"];
+							}
 							// When the response has no params, the callback receives null for
 							// them.
 							w.cb.RequestComplete (w.request, obj.HasKey ("params") ? obj ["params"] : null, storedHeader);
