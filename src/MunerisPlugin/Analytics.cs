@@ -127,8 +127,8 @@ namespace MunerisPlugin
 					Manager.Log("Uploading data event log file: " + file);
 					StreamReader stream = new StreamReader(file);
 					string output = stream.ReadToEnd();
-					JsonData json = JsonMapper.ToObject(output);
 					stream.Close();
+					JsonData json = JsonMapper.ToObject(output);
 					
 					Dictionary<string, object> d = new Dictionary<string, object>();
 					d["events"] = json;
