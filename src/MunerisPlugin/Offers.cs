@@ -55,7 +55,7 @@ namespace MunerisPlugin
 			}
 		}
 
-		private void GetOfferTakeoverZone(StringBuilder output, int ncount) {
+		private void GetOfferTakeoverZone(StringBuilder output, int capacity) {
 			if (Application.platform == RuntimePlatform.Android)
 			{
 				IntPtr cls = AndroidJNI.FindClass(OffersClassPath);
@@ -136,8 +136,8 @@ namespace MunerisPlugin
 				images[i] = item.HasKey("image") ? item["image"].ToString() : string.Empty;
 			}
 			
-			JsonData title = (JsonData)config.Get("messages");
-			if (title == null) {
+			JsonData messages = (JsonData)config.Get("messages");
+			if (messages == null) {
 				Manager.LogError("No messages defined for OfferWall");
 				return;
 			}
@@ -150,9 +150,9 @@ namespace MunerisPlugin
 				return;
 			}
 
-            string strTitle = title.HasKey("title") ? title["title"].ToString() : string.Empty;
-            string strDesc = title.HasKey("description") ? title["description"].ToString() : string.Empty;
-            string strErr = title.HasKey("error") ? title["error"].ToString() : string.Empty;
+            string strTitle = messages.HasKey("title") ? messages["title"].ToString() : string.Empty;
+            string strDesc = messages.HasKey("description") ? messages["description"].ToString() : string.Empty;
+            string strErr = messages.HasKey("error") ? messages["error"].ToString() : string.Empty;
 			
 			ShowOfferWall(strTitle, strDesc, strErr, titles, zones, images, offerItems.Count);
 
@@ -165,18 +165,18 @@ namespace MunerisPlugin
 		
 		private void ShowOffers(string zone)
 		{
-            // Passes "none" as the desired plugin list with the final flag set to true.
-            List<string> desiredPlugins = new List<string>();
-            desiredPlugins.Add("none");
+            // Excludes "none" from the zone's mediation and forces the load past the ads switch.
+            List<string> exclusions = new List<string>();
+            exclusions.Add("none");
 			
-			Manager.LoadTakeover(zone, takeoverDelegate, desiredPlugins, true);
+			Manager.LoadTakeover(zone, takeoverDelegate, exclusions, true);
 			takeoverDelegate = null;
 			showing = false;
 		}
 		
 		public void Synchronize(float delta)
 		{
-			if (showing == true)
+			if (showing)
 			{
 				StringBuilder builder = new StringBuilder(128);
 				// Only the builder's capacity, 128, is passed; the Java side decides the length of
