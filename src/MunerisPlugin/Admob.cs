@@ -35,7 +35,7 @@ namespace MunerisPlugin
 					appId
 				}).GetRawObject();
 				AndroidJNI.CallStaticVoidMethod(intPtr, methodId, array);
-				return 1;
+				return Admob.STATUS_LOADING;
 			}
 			return 0;
 		}
