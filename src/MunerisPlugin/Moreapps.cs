@@ -52,7 +52,7 @@ namespace MunerisPlugin
 					NativeInterface.DisplayURL(MOREAPPS_URL + type + "?device="+deviceId+"&app="+bundleId);
 				}
 				else
-					NativeInterface.DisplayURL((string)overrideURL);
+					NativeInterface.DisplayURL(overrideURL);
 			}
 		}
 		#endregion
