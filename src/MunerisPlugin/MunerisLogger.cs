@@ -55,9 +55,9 @@ namespace MunerisPlugin
 			Manager.Log ("Spooling " + entries.Count + " event log entries to file " + file);
 			try
 			{
-				string example_json = JsonMapper.ToJson(entries);
+				string json = JsonMapper.ToJson(entries);
 				StreamWriter swriter = new StreamWriter (Application.persistentDataPath + file);
-				swriter.Write (example_json);
+				swriter.Write (json);
 				swriter.Flush ();
 				swriter.Close ();
 			} catch (Exception error)
