@@ -8,7 +8,7 @@ namespace Muneris
 {
 	public static class NativeInterface
 	{
-		private static System.Collections.Generic.List<NativeInterface.AlertData> pendingAlerts = new System.Collections.Generic.List<NativeInterface.AlertData>();
+		private static List<AlertData> pendingAlerts = new List<AlertData>();
 		private static AlertDelegate currentAlertDelegate = null;
 		private static string[] alertOptions = null;
 		private class AlertData
@@ -88,7 +88,7 @@ namespace Muneris
 			{
 				IntPtr intPtr = AndroidJNI.FindClass(NativeInterface.MunerisClassPath);
 				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "displayNativeMessage", "(Ljava/lang/String;Ljava/lang/String;Ljava/lang/String;)V");
-				System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
+				StringBuilder stringBuilder = new StringBuilder();
 				for (int i = 0; i < options.Length; i++)
 				{
 					stringBuilder.Append(options[i]);
@@ -98,18 +98,9 @@ namespace Muneris
 					}
 				}
 				jvalue[] array = new jvalue[3];
-				array[0].l = new AndroidJavaObject("java.lang.String", new object[]
-				{
-					title
-				}).GetRawObject();
-				array[1].l = new AndroidJavaObject("java.lang.String", new object[]
-				{
-					message
-				}).GetRawObject();
-				array[2].l = new AndroidJavaObject("java.lang.String", new object[]
-				{
-					stringBuilder.ToString()
-				}).GetRawObject();
+				array[0].l = new AndroidJavaObject("java.lang.String", title).GetRawObject();
+				array[1].l = new AndroidJavaObject("java.lang.String", message).GetRawObject();
+				array[2].l = new AndroidJavaObject("java.lang.String", stringBuilder.ToString()).GetRawObject();
 				AndroidJNI.CallStaticVoidMethod(intPtr, methodId, array);
 			}
 		}
@@ -134,7 +125,7 @@ namespace Muneris
 			{
 				return;
 			}
-			int num = -1;
+			int index = -1;
 			if (Application.platform == RuntimePlatform.IPhonePlayer)
 			{
 				return;
@@ -143,20 +134,20 @@ namespace Muneris
 			{
 				IntPtr intPtr = AndroidJNI.FindClass(NativeInterface.MunerisClassPath);
 				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "getAlertIndex", "()I");
-				num = AndroidJNI.CallStaticIntMethod(intPtr, methodId, new jvalue[0]);
+				index = AndroidJNI.CallStaticIntMethod(intPtr, methodId, new jvalue[0]);
 			}
 			else if (Application.platform == RuntimePlatform.WindowsPlayer)
 			{
 				return;
 			}
-			if (num != -1)
+			if (index != -1)
 			{
 				if (NativeInterface.currentAlertDelegate != null)
 				{
 					try
 					{
-						Manager.Log("Alert closed: " + NativeInterface.alertOptions[num]);
-						NativeInterface.currentAlertDelegate.AlertClosed(NativeInterface.alertOptions[num]);
+						Manager.Log("Alert closed: " + NativeInterface.alertOptions[index]);
+						NativeInterface.currentAlertDelegate.AlertClosed(NativeInterface.alertOptions[index]);
 					}
 					catch (Exception ex)
 					{
@@ -193,10 +184,7 @@ namespace Muneris
 				object obj = input[i];
 				if (obj.GetType() == typeof(string))
 				{
-					output[i].l = new AndroidJavaObject("java.lang.String", new object[]
-					{
-						(string)obj
-					}).GetRawObject();
+					output[i].l = new AndroidJavaObject("java.lang.String", (string)obj).GetRawObject();
 					stringBuilder.Append("Ljava/lang/String;");
 				}
 				else if (obj.GetType() == typeof(int))
@@ -206,11 +194,11 @@ namespace Muneris
 				}
 				else
 				{
-					if (!(obj.GetType() == typeof(bool)))
+					if (obj.GetType() != typeof(bool))
 					{
 						throw new Exception("Invalid JNI parameter type");
 					}
-					output[i].i = ((!(bool)obj) ? 0 : 1);
+					output[i].i = (bool)obj ? 1 : 0;
 					stringBuilder.Append("Z");
 				}
 			}
@@ -226,15 +214,7 @@ namespace Muneris
 			NativeInterface.PrepareJNI(parameters, out array, "V", out sig);
 			IntPtr intPtr = AndroidJNI.FindClass(classPath);
 			IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, methodName, sig);
-			Manager.Log(string.Concat(new string[]
-			{
-				"Calling JNI method ",
-				classPath,
-				".",
-				methodName,
-				", signature: ",
-				sig
-			}));
+			Manager.Log("Calling JNI method " + classPath + "." + methodName + ", signature: " + sig);
 			AndroidJNI.CallStaticVoidMethod(intPtr, methodId, array);
 		}
 
