@@ -1,6 +1,7 @@
 using LitJson;
 using Muneris;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Text;
@@ -28,22 +29,10 @@ namespace MunerisPlugin
 			{
 				IntPtr intPtr = AndroidJNI.FindClass(Adcolony.AdcolonyClassPath);
 				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "initialize", "(Ljava/lang/String;Ljava/lang/String;Ljava/lang/String;)V");
-				AndroidJavaObject androidJavaObject = new AndroidJavaObject("java.lang.String", new object[]
-				{
-					appId
-				});
-				AndroidJavaObject androidJavaObject2 = new AndroidJavaObject("java.lang.String", new object[]
-				{
-					appVersion
-				});
-				AndroidJavaObject androidJavaObject3 = new AndroidJavaObject("java.lang.String", new object[]
-				{
-					zoneData
-				});
 				jvalue[] array = new jvalue[3];
-				array[0].l = androidJavaObject.GetRawObject();
-				array[1].l = androidJavaObject2.GetRawObject();
-				array[2].l = androidJavaObject3.GetRawObject();
+				array[0].l = new AndroidJavaObject("java.lang.String", appId).GetRawObject();
+				array[1].l = new AndroidJavaObject("java.lang.String", appVersion).GetRawObject();
+				array[2].l = new AndroidJavaObject("java.lang.String", zoneData).GetRawObject();
 				AndroidJNI.CallStaticVoidMethod(intPtr, methodId, array);
 			}
 		}
@@ -102,12 +91,8 @@ namespace MunerisPlugin
 			{
 				IntPtr intPtr = AndroidJNI.FindClass(Adcolony.AdcolonyClassPath);
 				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "isVideoReady", "(Ljava/lang/String;)Z");
-				AndroidJavaObject androidJavaObject = new AndroidJavaObject("java.lang.String", new object[]
-				{
-					zone
-				});
 				jvalue[] array = new jvalue[1];
-				array[0].l = androidJavaObject.GetRawObject();
+				array[0].l = new AndroidJavaObject("java.lang.String", zone).GetRawObject();
 				return AndroidJNI.CallStaticBooleanMethod(intPtr, methodId, array);
 			}
 			return false;
@@ -123,12 +108,8 @@ namespace MunerisPlugin
 			{
 				IntPtr intPtr = AndroidJNI.FindClass(Adcolony.AdcolonyClassPath);
 				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "playVideo", "(Ljava/lang/String;)Z");
-				AndroidJavaObject androidJavaObject = new AndroidJavaObject("java.lang.String", new object[]
-				{
-					zone
-				});
 				jvalue[] array = new jvalue[1];
-				array[0].l = androidJavaObject.GetRawObject();
+				array[0].l = new AndroidJavaObject("java.lang.String", zone).GetRawObject();
 				AndroidJNI.CallStaticBooleanMethod(intPtr, methodId, array);
 			}
 		}
@@ -136,15 +117,13 @@ namespace MunerisPlugin
 		public void Initialize(VariableProvider data)
 		{
 			this.config = data;
-			JsonData jsonData = (JsonData)data.Get("zones");
+			JsonData zones = (JsonData)data.Get("zones");
 			StringBuilder stringBuilder = new StringBuilder();
-			foreach (System.Collections.DictionaryEntry dictionaryEntry in ((System.Collections.IDictionary)jsonData))
+			foreach (DictionaryEntry zone in (IDictionary)zones)
 			{
-				object key = dictionaryEntry.Key;
-				object value = dictionaryEntry.Value;
-				stringBuilder.Append(key);
+				stringBuilder.Append(zone.Key);
 				stringBuilder.Append(";");
-				stringBuilder.Append(value);
+				stringBuilder.Append(zone.Value);
 			}
 			Manager.Log(stringBuilder.ToString());
 			this.InitializeAdColony(data.Get("appId").ToString(), Manager.GetApplicationVersion(), stringBuilder.ToString());
@@ -186,11 +165,7 @@ namespace MunerisPlugin
 				return;
 			}
 			JsonData jsonData = new JsonData();
-			MunerisMessage msg = new MunerisMessage(string.Concat(new object[]
-			{
-				"ADCOLONY_MSG_",
-				this.msgId++
-			}), MessageTypes.MUNERIS_MESSAGE_CREDIT, jsonData, "AdColony", adColonyPoints);
+			MunerisMessage msg = new MunerisMessage("ADCOLONY_MSG_" + this.msgId++, MessageTypes.MUNERIS_MESSAGE_CREDIT, jsonData, "AdColony", adColonyPoints);
 			inbox.Append(msg);
 			this.ResetAdColonyPoints();
 		}
