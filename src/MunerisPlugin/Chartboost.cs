@@ -35,17 +35,9 @@ namespace MunerisPlugin
 			{
 				IntPtr intPtr = AndroidJNI.FindClass(Chartboost.ChartboostClassPath);
 				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "initialize", "(Ljava/lang/String;Ljava/lang/String;)V");
-				AndroidJavaObject androidJavaObject = new AndroidJavaObject("java.lang.String", new object[]
-				{
-					appId
-				});
-				AndroidJavaObject androidJavaObject2 = new AndroidJavaObject("java.lang.String", new object[]
-				{
-					appSecret
-				});
 				jvalue[] array = new jvalue[2];
-				array[0].l = androidJavaObject.GetRawObject();
-				array[1].l = androidJavaObject2.GetRawObject();
+				array[0].l = new AndroidJavaObject("java.lang.String", appId).GetRawObject();
+				array[1].l = new AndroidJavaObject("java.lang.String", appSecret).GetRawObject();
 				AndroidJNI.CallStaticVoidMethod(intPtr, methodId, array);
 			}
 		}
@@ -166,9 +158,9 @@ namespace MunerisPlugin
 				else if (chartBoostStatus == Chartboost.STATUS_CLOSED)
 				{
 					Manager.Log("ChartBoost takeover closed");
-					Dictionary<string, object> dictionary2 = new Dictionary<string, object>();
-					dictionary2["plugin"] = this;
-					this.pending.TakeoverFinished(dictionary2);
+					Dictionary<string, object> dictionary = new Dictionary<string, object>();
+					dictionary["plugin"] = this;
+					this.pending.TakeoverFinished(dictionary);
 					this.pending = null;
 				}
 			}
