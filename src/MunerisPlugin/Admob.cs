@@ -30,10 +30,7 @@ namespace MunerisPlugin
 				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "loadAd", "(ILjava/lang/String;)V");
 				jvalue[] array = new jvalue[2];
 				array[0].i = alignment;
-				array[1].l = new AndroidJavaObject("java.lang.String", new object[]
-				{
-					appId
-				}).GetRawObject();
+				array[1].l = new AndroidJavaObject("java.lang.String", appId).GetRawObject();
 				AndroidJNI.CallStaticVoidMethod(intPtr, methodId, array);
 				return Admob.STATUS_LOADING;
 			}
