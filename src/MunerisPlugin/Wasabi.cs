@@ -11,7 +11,7 @@ namespace MunerisPlugin
 
         public void Initialize(VariableProvider data)
         {
-            NativeInterface.JNICallVoid(ClassPath, "initialize", new object[0]);
+            NativeInterface.JNICallVoid(ClassPath, "initialize");
         }
 
         public void Reconfigure(VariableProvider config)
@@ -27,7 +27,7 @@ namespace MunerisPlugin
         {
             Dictionary<string, object> options = new Dictionary<string, object>();
             options["plugin"] = this;
-            bool ready = NativeInterface.JNICallBool(ClassPath, "isReady", new object[0]);
+            bool ready = NativeInterface.JNICallBool(ClassPath, "isReady");
             if(!ready)
             {
                 callback.TakeoverLoadFailed();
@@ -36,7 +36,7 @@ namespace MunerisPlugin
             // If the delegate declines, neither show nor TakeoverFinished is called.
             if(callback.TakeoverLoadCompleted(options))
             {
-                NativeInterface.JNICallVoid(ClassPath, "show", new object[0]);
+                NativeInterface.JNICallVoid(ClassPath, "show");
                 callback.TakeoverFinished(options);
             }
         }
