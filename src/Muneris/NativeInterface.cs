@@ -36,9 +36,9 @@ namespace Muneris
 		{
 			if (Application.platform == RuntimePlatform.Android)
 			{
-				IntPtr intPtr = AndroidJNI.FindClass(NativeInterface.MunerisClassPath);
-				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "getNativeDeviceLanguage", "()Ljava/lang/String;");
-				return AndroidJNI.CallStaticStringMethod(intPtr, methodId, new jvalue[0]);
+				IntPtr cls = AndroidJNI.FindClass(NativeInterface.MunerisClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(cls, "getNativeDeviceLanguage", "()Ljava/lang/String;");
+				return AndroidJNI.CallStaticStringMethod(cls, methodId, new jvalue[0]);
 			}
 			return Application.systemLanguage.ToString();
 		}
@@ -47,9 +47,9 @@ namespace Muneris
 		{
 			if (Application.platform == RuntimePlatform.Android)
 			{
-				IntPtr intPtr = AndroidJNI.FindClass(NativeInterface.MunerisClassPath);
-				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "getNativeDeviceID", "()Ljava/lang/String;");
-				return AndroidJNI.CallStaticStringMethod(intPtr, methodId, new jvalue[0]);
+				IntPtr cls = AndroidJNI.FindClass(NativeInterface.MunerisClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(cls, "getNativeDeviceID", "()Ljava/lang/String;");
+				return AndroidJNI.CallStaticStringMethod(cls, methodId, new jvalue[0]);
 			}
 			return SystemInfo.deviceUniqueIdentifier;
 		}
@@ -58,9 +58,9 @@ namespace Muneris
 		{
 			if (Application.platform == RuntimePlatform.Android)
 			{
-				IntPtr intPtr = AndroidJNI.FindClass(NativeInterface.MunerisClassPath);
-				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "getNativeMACAddress", "()Ljava/lang/String;");
-				return AndroidJNI.CallStaticStringMethod(intPtr, methodId, new jvalue[0]);
+				IntPtr cls = AndroidJNI.FindClass(NativeInterface.MunerisClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(cls, "getNativeMACAddress", "()Ljava/lang/String;");
+				return AndroidJNI.CallStaticStringMethod(cls, methodId, new jvalue[0]);
 			}
 			return SystemInfo.deviceUniqueIdentifier;
 		}
@@ -69,9 +69,9 @@ namespace Muneris
 		{
 			if (Application.platform == RuntimePlatform.Android)
 			{
-				IntPtr intPtr = AndroidJNI.FindClass(NativeInterface.MunerisClassPath);
-				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "getNativeDeviceCountry", "()Ljava/lang/String;");
-				return AndroidJNI.CallStaticStringMethod(intPtr, methodId, new jvalue[0]);
+				IntPtr cls = AndroidJNI.FindClass(NativeInterface.MunerisClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(cls, "getNativeDeviceCountry", "()Ljava/lang/String;");
+				return AndroidJNI.CallStaticStringMethod(cls, methodId, new jvalue[0]);
 			}
 			return "Unknown";
 		}
@@ -86,8 +86,8 @@ namespace Muneris
 			}
 			if (Application.platform == RuntimePlatform.Android)
 			{
-				IntPtr intPtr = AndroidJNI.FindClass(NativeInterface.MunerisClassPath);
-				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "displayNativeMessage", "(Ljava/lang/String;Ljava/lang/String;Ljava/lang/String;)V");
+				IntPtr cls = AndroidJNI.FindClass(NativeInterface.MunerisClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(cls, "displayNativeMessage", "(Ljava/lang/String;Ljava/lang/String;Ljava/lang/String;)V");
 				StringBuilder stringBuilder = new StringBuilder();
 				for (int i = 0; i < options.Length; i++)
 				{
@@ -97,11 +97,11 @@ namespace Muneris
 						stringBuilder.Append(";");
 					}
 				}
-				jvalue[] array = new jvalue[3];
-				array[0].l = new AndroidJavaObject("java.lang.String", title).GetRawObject();
-				array[1].l = new AndroidJavaObject("java.lang.String", message).GetRawObject();
-				array[2].l = new AndroidJavaObject("java.lang.String", stringBuilder.ToString()).GetRawObject();
-				AndroidJNI.CallStaticVoidMethod(intPtr, methodId, array);
+				jvalue[] args = new jvalue[3];
+				args[0].l = new AndroidJavaObject("java.lang.String", title).GetRawObject();
+				args[1].l = new AndroidJavaObject("java.lang.String", message).GetRawObject();
+				args[2].l = new AndroidJavaObject("java.lang.String", stringBuilder.ToString()).GetRawObject();
+				AndroidJNI.CallStaticVoidMethod(cls, methodId, args);
 			}
 		}
 
@@ -132,9 +132,9 @@ namespace Muneris
 			}
 			if (Application.platform == RuntimePlatform.Android)
 			{
-				IntPtr intPtr = AndroidJNI.FindClass(NativeInterface.MunerisClassPath);
-				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "getAlertIndex", "()I");
-				index = AndroidJNI.CallStaticIntMethod(intPtr, methodId, new jvalue[0]);
+				IntPtr cls = AndroidJNI.FindClass(NativeInterface.MunerisClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(cls, "getAlertIndex", "()I");
+				index = AndroidJNI.CallStaticIntMethod(cls, methodId, new jvalue[0]);
 			}
 			else if (Application.platform == RuntimePlatform.WindowsPlayer)
 			{
@@ -210,32 +210,32 @@ namespace Muneris
 		public static void JNICallVoid(string classPath, string methodName, params object[] parameters)
 		{
 			string sig;
-			jvalue[] array;
-			NativeInterface.PrepareJNI(parameters, out array, "V", out sig);
-			IntPtr intPtr = AndroidJNI.FindClass(classPath);
-			IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, methodName, sig);
+			jvalue[] args;
+			NativeInterface.PrepareJNI(parameters, out args, "V", out sig);
+			IntPtr cls = AndroidJNI.FindClass(classPath);
+			IntPtr methodId = AndroidJNI.GetStaticMethodID(cls, methodName, sig);
 			Manager.Log("Calling JNI method " + classPath + "." + methodName + ", signature: " + sig);
-			AndroidJNI.CallStaticVoidMethod(intPtr, methodId, array);
+			AndroidJNI.CallStaticVoidMethod(cls, methodId, args);
 		}
 
 		public static int JNICallInt(string classPath, string methodName, params object[] parameters)
 		{
 			string sig;
-			jvalue[] array;
-			NativeInterface.PrepareJNI(parameters, out array, "I", out sig);
-			IntPtr intPtr = AndroidJNI.FindClass(classPath);
-			IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, methodName, sig);
-			return AndroidJNI.CallStaticIntMethod(intPtr, methodId, array);
+			jvalue[] args;
+			NativeInterface.PrepareJNI(parameters, out args, "I", out sig);
+			IntPtr cls = AndroidJNI.FindClass(classPath);
+			IntPtr methodId = AndroidJNI.GetStaticMethodID(cls, methodName, sig);
+			return AndroidJNI.CallStaticIntMethod(cls, methodId, args);
 		}
 
 		public static bool JNICallBool(string classPath, string methodName, params object[] parameters)
 		{
 			string sig;
-			jvalue[] array;
-			NativeInterface.PrepareJNI(parameters, out array, "Z", out sig);
-			IntPtr intPtr = AndroidJNI.FindClass(classPath);
-			IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, methodName, sig);
-			return AndroidJNI.CallStaticBooleanMethod(intPtr, methodId, array);
+			jvalue[] args;
+			NativeInterface.PrepareJNI(parameters, out args, "Z", out sig);
+			IntPtr cls = AndroidJNI.FindClass(classPath);
+			IntPtr methodId = AndroidJNI.GetStaticMethodID(cls, methodName, sig);
+			return AndroidJNI.CallStaticBooleanMethod(cls, methodId, args);
 		}
 
 		public static void DisplayURL(string url)

@@ -27,13 +27,13 @@ namespace MunerisPlugin
 			}
 			if (Application.platform == RuntimePlatform.Android)
 			{
-				IntPtr intPtr = AndroidJNI.FindClass(Adcolony.AdcolonyClassPath);
-				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "initialize", "(Ljava/lang/String;Ljava/lang/String;Ljava/lang/String;)V");
-				jvalue[] array = new jvalue[3];
-				array[0].l = new AndroidJavaObject("java.lang.String", appId).GetRawObject();
-				array[1].l = new AndroidJavaObject("java.lang.String", appVersion).GetRawObject();
-				array[2].l = new AndroidJavaObject("java.lang.String", zoneData).GetRawObject();
-				AndroidJNI.CallStaticVoidMethod(intPtr, methodId, array);
+				IntPtr cls = AndroidJNI.FindClass(Adcolony.AdcolonyClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(cls, "initialize", "(Ljava/lang/String;Ljava/lang/String;Ljava/lang/String;)V");
+				jvalue[] args = new jvalue[3];
+				args[0].l = new AndroidJavaObject("java.lang.String", appId).GetRawObject();
+				args[1].l = new AndroidJavaObject("java.lang.String", appVersion).GetRawObject();
+				args[2].l = new AndroidJavaObject("java.lang.String", zoneData).GetRawObject();
+				AndroidJNI.CallStaticVoidMethod(cls, methodId, args);
 			}
 		}
 
@@ -45,9 +45,9 @@ namespace MunerisPlugin
 			}
 			if (Application.platform == RuntimePlatform.Android)
 			{
-				IntPtr intPtr = AndroidJNI.FindClass(Adcolony.AdcolonyClassPath);
-				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "getPoints", "()I");
-				return AndroidJNI.CallStaticIntMethod(intPtr, methodId, new jvalue[0]);
+				IntPtr cls = AndroidJNI.FindClass(Adcolony.AdcolonyClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(cls, "getPoints", "()I");
+				return AndroidJNI.CallStaticIntMethod(cls, methodId, new jvalue[0]);
 			}
 			return 0;
 		}
@@ -60,9 +60,9 @@ namespace MunerisPlugin
 			}
 			if (Application.platform == RuntimePlatform.Android)
 			{
-				IntPtr intPtr = AndroidJNI.FindClass(Adcolony.AdcolonyClassPath);
-				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "resetPoints", "()V");
-				AndroidJNI.CallStaticVoidMethod(intPtr, methodId, new jvalue[0]);
+				IntPtr cls = AndroidJNI.FindClass(Adcolony.AdcolonyClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(cls, "resetPoints", "()V");
+				AndroidJNI.CallStaticVoidMethod(cls, methodId, new jvalue[0]);
 			}
 		}
 
@@ -74,9 +74,9 @@ namespace MunerisPlugin
 			}
 			if (Application.platform == RuntimePlatform.Android)
 			{
-				IntPtr intPtr = AndroidJNI.FindClass(Adcolony.AdcolonyClassPath);
-				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "isVideoOpen", "()Z");
-				return AndroidJNI.CallStaticBooleanMethod(intPtr, methodId, new jvalue[0]);
+				IntPtr cls = AndroidJNI.FindClass(Adcolony.AdcolonyClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(cls, "isVideoOpen", "()Z");
+				return AndroidJNI.CallStaticBooleanMethod(cls, methodId, new jvalue[0]);
 			}
 			return false;
 		}
@@ -89,11 +89,11 @@ namespace MunerisPlugin
 			}
 			if (Application.platform == RuntimePlatform.Android)
 			{
-				IntPtr intPtr = AndroidJNI.FindClass(Adcolony.AdcolonyClassPath);
-				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "isVideoReady", "(Ljava/lang/String;)Z");
-				jvalue[] array = new jvalue[1];
-				array[0].l = new AndroidJavaObject("java.lang.String", zone).GetRawObject();
-				return AndroidJNI.CallStaticBooleanMethod(intPtr, methodId, array);
+				IntPtr cls = AndroidJNI.FindClass(Adcolony.AdcolonyClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(cls, "isVideoReady", "(Ljava/lang/String;)Z");
+				jvalue[] args = new jvalue[1];
+				args[0].l = new AndroidJavaObject("java.lang.String", zone).GetRawObject();
+				return AndroidJNI.CallStaticBooleanMethod(cls, methodId, args);
 			}
 			return false;
 		}
@@ -106,11 +106,11 @@ namespace MunerisPlugin
 			}
 			if (Application.platform == RuntimePlatform.Android)
 			{
-				IntPtr intPtr = AndroidJNI.FindClass(Adcolony.AdcolonyClassPath);
-				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "playVideo", "(Ljava/lang/String;)Z");
-				jvalue[] array = new jvalue[1];
-				array[0].l = new AndroidJavaObject("java.lang.String", zone).GetRawObject();
-				AndroidJNI.CallStaticBooleanMethod(intPtr, methodId, array);
+				IntPtr cls = AndroidJNI.FindClass(Adcolony.AdcolonyClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(cls, "playVideo", "(Ljava/lang/String;)Z");
+				jvalue[] args = new jvalue[1];
+				args[0].l = new AndroidJavaObject("java.lang.String", zone).GetRawObject();
+				AndroidJNI.CallStaticBooleanMethod(cls, methodId, args);
 			}
 		}
 

@@ -26,12 +26,12 @@ namespace MunerisPlugin
 			}
 			if (Application.platform == RuntimePlatform.Android)
 			{
-				IntPtr intPtr = AndroidJNI.FindClass(Admob.AdMobClassPath);
-				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "loadAd", "(ILjava/lang/String;)V");
-				jvalue[] array = new jvalue[2];
-				array[0].i = alignment;
-				array[1].l = new AndroidJavaObject("java.lang.String", appId).GetRawObject();
-				AndroidJNI.CallStaticVoidMethod(intPtr, methodId, array);
+				IntPtr cls = AndroidJNI.FindClass(Admob.AdMobClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(cls, "loadAd", "(ILjava/lang/String;)V");
+				jvalue[] args = new jvalue[2];
+				args[0].i = alignment;
+				args[1].l = new AndroidJavaObject("java.lang.String", appId).GetRawObject();
+				AndroidJNI.CallStaticVoidMethod(cls, methodId, args);
 				return Admob.STATUS_LOADING;
 			}
 			return 0;
@@ -45,9 +45,9 @@ namespace MunerisPlugin
 			}
 			if (Application.platform == RuntimePlatform.Android)
 			{
-				IntPtr intPtr = AndroidJNI.FindClass(Admob.AdMobClassPath);
-				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "getStatus", "()I");
-				return AndroidJNI.CallStaticIntMethod(intPtr, methodId, new jvalue[0]);
+				IntPtr cls = AndroidJNI.FindClass(Admob.AdMobClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(cls, "getStatus", "()I");
+				return AndroidJNI.CallStaticIntMethod(cls, methodId, new jvalue[0]);
 			}
 			return 0;
 		}
@@ -60,9 +60,9 @@ namespace MunerisPlugin
 			}
 			if (Application.platform == RuntimePlatform.Android)
 			{
-				IntPtr intPtr = AndroidJNI.FindClass(Admob.AdMobClassPath);
-				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "closeAds", "()V");
-				AndroidJNI.CallStaticVoidMethod(intPtr, methodId, new jvalue[0]);
+				IntPtr cls = AndroidJNI.FindClass(Admob.AdMobClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(cls, "closeAds", "()V");
+				AndroidJNI.CallStaticVoidMethod(cls, methodId, new jvalue[0]);
 			}
 		}
 

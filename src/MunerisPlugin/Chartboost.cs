@@ -33,12 +33,12 @@ namespace MunerisPlugin
 			}
 			if (Application.platform == RuntimePlatform.Android)
 			{
-				IntPtr intPtr = AndroidJNI.FindClass(Chartboost.ChartboostClassPath);
-				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "initialize", "(Ljava/lang/String;Ljava/lang/String;)V");
-				jvalue[] array = new jvalue[2];
-				array[0].l = new AndroidJavaObject("java.lang.String", appId).GetRawObject();
-				array[1].l = new AndroidJavaObject("java.lang.String", appSecret).GetRawObject();
-				AndroidJNI.CallStaticVoidMethod(intPtr, methodId, array);
+				IntPtr cls = AndroidJNI.FindClass(Chartboost.ChartboostClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(cls, "initialize", "(Ljava/lang/String;Ljava/lang/String;)V");
+				jvalue[] args = new jvalue[2];
+				args[0].l = new AndroidJavaObject("java.lang.String", appId).GetRawObject();
+				args[1].l = new AndroidJavaObject("java.lang.String", appSecret).GetRawObject();
+				AndroidJNI.CallStaticVoidMethod(cls, methodId, args);
 			}
 		}
 
@@ -50,9 +50,9 @@ namespace MunerisPlugin
 			}
 			if (Application.platform == RuntimePlatform.Android)
 			{
-				IntPtr intPtr = AndroidJNI.FindClass(Chartboost.ChartboostClassPath);
-				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "loadMoreApps", "()V");
-				AndroidJNI.CallStaticVoidMethod(intPtr, methodId, new jvalue[0]);
+				IntPtr cls = AndroidJNI.FindClass(Chartboost.ChartboostClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(cls, "loadMoreApps", "()V");
+				AndroidJNI.CallStaticVoidMethod(cls, methodId, new jvalue[0]);
 			}
 		}
 
@@ -64,9 +64,9 @@ namespace MunerisPlugin
 			}
 			if (Application.platform == RuntimePlatform.Android)
 			{
-				IntPtr intPtr = AndroidJNI.FindClass(Chartboost.ChartboostClassPath);
-				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "loadInterstitial", "()V");
-				AndroidJNI.CallStaticVoidMethod(intPtr, methodId, new jvalue[0]);
+				IntPtr cls = AndroidJNI.FindClass(Chartboost.ChartboostClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(cls, "loadInterstitial", "()V");
+				AndroidJNI.CallStaticVoidMethod(cls, methodId, new jvalue[0]);
 			}
 		}
 
@@ -78,9 +78,9 @@ namespace MunerisPlugin
 			}
 			if (Application.platform == RuntimePlatform.Android)
 			{
-				IntPtr intPtr = AndroidJNI.FindClass(Chartboost.ChartboostClassPath);
-				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "getStatus", "()I");
-				return AndroidJNI.CallStaticIntMethod(intPtr, methodId, new jvalue[0]);
+				IntPtr cls = AndroidJNI.FindClass(Chartboost.ChartboostClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(cls, "getStatus", "()I");
+				return AndroidJNI.CallStaticIntMethod(cls, methodId, new jvalue[0]);
 			}
 			return 0;
 		}
@@ -93,9 +93,9 @@ namespace MunerisPlugin
 			}
 			if (Application.platform == RuntimePlatform.Android)
 			{
-				IntPtr intPtr = AndroidJNI.FindClass(Chartboost.ChartboostClassPath);
-				IntPtr methodId = AndroidJNI.GetStaticMethodID(intPtr, "showTakeover", "()V");
-				AndroidJNI.CallStaticVoidMethod(intPtr, methodId, new jvalue[0]);
+				IntPtr cls = AndroidJNI.FindClass(Chartboost.ChartboostClassPath);
+				IntPtr methodId = AndroidJNI.GetStaticMethodID(cls, "showTakeover", "()V");
+				AndroidJNI.CallStaticVoidMethod(cls, methodId, new jvalue[0]);
 			}
 		}
 
