@@ -92,8 +92,7 @@ namespace Muneris
 						continue;
 					}
 					
-					string temp = entry.Key.ToString ().Substring (1);
-					string fullname = entry.Key.ToString ().Remove (1).ToUpper () + temp;
+					string fullname = entry.Key.ToString ().Remove (1).ToUpper () + entry.Key.ToString ().Substring (1);
 					string pluginName = "MunerisPlugin." + fullname;
 					list.Add (pluginName);
 				}
@@ -439,8 +438,7 @@ namespace Muneris
 		/// </summary>
 		private Plugin GetPlugin (string name)
 		{
-			string temp = name.Substring (1);
-			string fullname = name.Remove (1).ToUpper () + temp;
+			string fullname = name.Remove (1).ToUpper () + name.Substring (1);
 			foreach (Plugin plug in singleton.plugins) {
 				if (plug.GetType ().Name == fullname) {
 					return plug;
@@ -531,20 +529,20 @@ namespace Muneris
 				return;
 			}
 			
-			string pluginWhich = PerformMediation (MediationType.MEDIATION_TAKEOVER, zone, mediationExclusions);
-			if (pluginWhich == null) {
+			string pluginName = PerformMediation (MediationType.MEDIATION_TAKEOVER, zone, mediationExclusions);
+			if (pluginName == null) {
 				throw new Exception ("Unable to perform Takeover mediation for zone: " + zone);
 			}
 
-			Log ("Loading Takeover from " + pluginWhich);
+			Log ("Loading Takeover from " + pluginName);
 		
-			Plugin plugin = singleton.GetPlugin (pluginWhich);
+			Plugin plugin = singleton.GetPlugin (pluginName);
 			if (plugin == null) {
-				throw new Exception ("Unable to find Takeover plugin: " + pluginWhich);
+				throw new Exception ("Unable to find Takeover plugin: " + pluginName);
 			}
 			TakeoverPlugin takeover = plugin as TakeoverPlugin;
 			if (takeover == null) {
-				throw new Exception ("Plugin does not implement Takeover interface: " + pluginWhich);
+				throw new Exception ("Plugin does not implement Takeover interface: " + pluginName);
 			}
 
 			PendingTakeoverRequest pendReq = callback as PendingTakeoverRequest;
@@ -562,20 +560,20 @@ namespace Muneris
 			if (!singleton.adsEnabled) {
 				return;
 			}
-			string pluginWhich = PerformMediation (MediationType.MEDIATION_ADS, zone, mediationExclusions);
-			if (pluginWhich == null) {
+			string pluginName = PerformMediation (MediationType.MEDIATION_ADS, zone, mediationExclusions);
+			if (pluginName == null) {
 				throw new Exception ("Unable to perform Ad mediation for zone: " + zone);
 			}
 			
-			Log ("Loading Banner Ads from " + pluginWhich);
+			Log ("Loading Banner Ads from " + pluginName);
 			
-			Plugin plugin = singleton.GetPlugin (pluginWhich);
+			Plugin plugin = singleton.GetPlugin (pluginName);
 			if (plugin == null) {
-				throw new Exception ("Unable to find BannerAd plugin: " + pluginWhich);
+				throw new Exception ("Unable to find BannerAd plugin: " + pluginName);
 			}
 			BannerAdsPlugin ads = plugin as BannerAdsPlugin;
 			if (ads == null) {
-				throw new Exception ("Plugin does not implement BannerAds interface: " + pluginWhich);
+				throw new Exception ("Plugin does not implement BannerAds interface: " + pluginName);
 			}
 			
 			// Same retry wrapping as LoadTakeover, so a retry keeps its original options and
@@ -620,9 +618,9 @@ namespace Muneris
 			}
 		}
 
-		public static void SetAdsEnabled (bool which)
+		public static void SetAdsEnabled (bool enabled)
 		{
-			singleton.adsEnabled = which;
+			singleton.adsEnabled = enabled;
 		}
 
 		public static int GetOfferCount ()
