@@ -56,8 +56,8 @@ public class MunerisBehaviour : MonoBehaviour {
     /// <summary>
     /// Pausing ends the session and resuming begins a new one.
     /// </summary>
-    void OnApplicationPause(bool which) {
-        if (which) {
+    void OnApplicationPause(bool paused) {
+        if (paused) {
             Manager.EndSession();
         } else {
             Manager.BeginSession();
