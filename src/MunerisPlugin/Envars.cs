@@ -21,13 +21,13 @@ namespace MunerisPlugin
 		public void RequestComplete(WWW req, JsonData data, JsonData header)
 		{
 			Manager.Log("Request for envars has completed");
-			JsonData jsonData = data["envars"];
-			if (jsonData.Count == 0)
+			JsonData envars = data["envars"];
+			if (envars.Count == 0)
 			{
 				Manager.Log("Envars is empty, ignoring...");
 				return;
 			}
-			this.config.Update(jsonData);
+			this.config.Update(envars);
 			Manager.ReconfigurePlugins();
 		}
 
