@@ -164,8 +164,8 @@ namespace MunerisPlugin
 			{
 				return;
 			}
-			JsonData jsonData = new JsonData();
-			MunerisMessage msg = new MunerisMessage("ADCOLONY_MSG_" + this.msgId++, MessageTypes.MUNERIS_MESSAGE_CREDIT, jsonData, "AdColony", adColonyPoints);
+			JsonData body = new JsonData();
+			MunerisMessage msg = new MunerisMessage("ADCOLONY_MSG_" + this.msgId++, MessageTypes.MUNERIS_MESSAGE_CREDIT, body, "AdColony", adColonyPoints);
 			inbox.Append(msg);
 			this.ResetAdColonyPoints();
 		}
