@@ -50,7 +50,7 @@ namespace MunerisPlugin
 			if (entries.Count == 0)
 				return;
 			
-			// The second alone would give two spools in the same second one path, so a unique id follows it.
+			// Two spools in the same second would share a path if named by the second alone, so a unique id follows it.
 			string file = "/log_" + GetTimeSince1970 () + "_" + Guid.NewGuid ().ToString ("N") + ".muneris-events";
 			Manager.Log ("Spooling " + entries.Count + " event log entries to file " + file);
 			try
